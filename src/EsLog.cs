@@ -27,14 +27,14 @@ namespace ConcreteCloud.Es.Log
 
         public EsLog(string url = "", string user = "", string pwd = "", string project_type = "0")
         {
-            // The client is given the same daily log index name that AddLogMessage builds, worked
-            // out from currDate, so currDate must be set before this call for that name to carry
-            // the current day.
-            client = new ElasticsearchClient(url, GetLogIndexName(project_type), user, pwd);
             // currDate is captured once here and never refreshed. Every later write from this
             // instance is dated with it: the daily log index name, and access_time with year,
             // month, day and hour for access and technician records.
             currDate = DateTime.Now;
+            // The client is given the same daily log index name that AddLogMessage builds, worked
+            // out from currDate, so currDate is set before this call for that name to carry
+            // the current day.
+            client = new ElasticsearchClient(url, GetLogIndexName(project_type), user, pwd);
 
         }
 
