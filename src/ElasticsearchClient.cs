@@ -13,12 +13,12 @@ namespace ConcreteCloud.Es.Log
         /// <summary>
         /// NEST客户端，默认索引见 SetNestClentIndexName
         /// </summary>
-        public ElasticClient NestClent { get; private set; }
+        public ElasticClient NestClent { get; }
 
         /// <summary>
         /// 低级客户端
         /// </summary>
-        public ElasticLowLevelClient LowlevelClient { get; private set; }
+        public ElasticLowLevelClient LowlevelClient { get; }
 
         /// <param name="url">节点地址，空为 NEST 默认节点</param>
         /// <param name="index">默认索引</param>
