@@ -219,15 +219,17 @@ namespace ConcreteCloud.Es.Stubs
                 {
                     var field = (string)histogram["field"];
                     kind = "date_histogram";
-                    var days = hits.Select(h => Norm(h.idx, field, h.src[field])).OfType<DateTime>().Select(d => d.Date).ToList();
+                    var days = hits.Select(h => Norm(h.idx, field, h.src[field])).OfType<DateTime>()
+                        .GroupBy(d => d.Date).ToDictionary(g => g.Key, g => g.Count());
                     var buckets = new JArray();
-                    for (var day = days.Count > 0 ? days.Min() : DateTime.MaxValue; days.Count > 0 && day <= days.Max(); day = day.AddDays(1))
-                        buckets.Add(new JObject
-                        {
-                            ["key_as_string"] = day.ToString((string)histogram["format"] ?? "yyyy-MM-dd", CultureInfo.InvariantCulture),
-                            ["key"] = (long)(day - DateTime.UnixEpoch).TotalMilliseconds,
-                            ["doc_count"] = days.Count(d => d == day)
-                        });
+                    if (days.Count > 0)
+                        for (DateTime day = days.Keys.Min(), last = days.Keys.Max(); day <= last; day = day.AddDays(1))
+                            buckets.Add(new JObject
+                            {
+                                ["key_as_string"] = day.ToString((string)histogram["format"] ?? "yyyy-MM-dd", CultureInfo.InvariantCulture),
+                                ["key"] = (long)(day - DateTime.UnixEpoch).TotalMilliseconds,
+                                ["doc_count"] = days.GetValueOrDefault(day)
+                            });
                     value = new JObject { ["buckets"] = buckets };
                 }
                 else throw new EsError(400, "parsing_exception", "unsupported aggregation [" + agg.Name + "]");
