@@ -5,6 +5,7 @@ using Nest;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections;
+using System.Globalization;
 
 namespace ConcreteCloud.Es.Log
 {
@@ -82,7 +83,7 @@ namespace ConcreteCloud.Es.Log
             {
                 is_statistics = input.is_statistics,
                 content = input.content,
-                create_time = input.create_time.ToString("yyyy-MM-dd HH:mm:ss"),
+                create_time = input.create_time.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 tag = input.tag,
                 user_id = input.user_id,
                 user_name = input.user_name,
@@ -624,7 +625,7 @@ namespace ConcreteCloud.Es.Log
                 menu_url = input.menu_url,
                 menu_code = input.menu_code,
                 child_menu_code = input.child_menu_code,
-                access_time = currDate.ToString("yyyy-MM-dd HH:mm:ss"),
+                access_time = currDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 user_id = input.user_id,
                 user_name = input.user_name,
                 tenant_id = input.tenant_id,
@@ -649,7 +650,7 @@ namespace ConcreteCloud.Es.Log
                 menu_url = input.menu_url,
                 menu_code = input.menu_code,
                 child_menu_code = input.child_menu_code,
-                access_time = currDate.ToString("yyyy-MM-dd HH:mm:ss"),
+                access_time = currDate.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
                 user_id = input.user_id,
                 user_name = input.user_name,
                 year = currDate.Year,

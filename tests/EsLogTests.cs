@@ -2,6 +2,7 @@ using ConcreteCloud.Es.Dto;
 using ConcreteCloud.Es.Log;
 using ConcreteCloud.Es.Model;
 using ConcreteCloud.Es.Stubs;
+using System.Globalization;
 using Xunit;
 
 namespace ConcreteCloud.Es.Tests
@@ -28,6 +29,17 @@ namespace ConcreteCloud.Es.Tests
         private List<LogMessage> Search(int type = 0, string tenant_id = "", string project_id = "", string search_name = "", string project_type = "0") =>
             log.GetLogByIndex(new LogSearchDto { date = today, type = type, tenant_id = tenant_id, project_id = project_id, search_name = search_name, project_type = project_type });
 
+        /// <summary>
+        /// 在写时间为 HH.mm.ss 的区域设置下写入
+        /// </summary>
+        private static void InDanish(Action write)
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("da-DK");
+            try { write(); }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
         [Fact]
         public void Log_writes_store_their_type_in_the_days_index()
         {
@@ -39,6 +51,10 @@ namespace ConcreteCloud.Es.Tests
             var project = Assert.Single(Search(project_type: "1"));
             Assert.Equal(LogType.error, project.type);
             Assert.Equal(today.AddHours(3).ToString("yyyy-MM-dd HH:mm:ss"), project.create_time);
+
+            // A caller whose culture writes times as HH.mm.ss still has its record stored.
+            InDanish(() => log.LogInfo(Message("danish", today.AddHours(4))));
+            Assert.Equal("danish", Search().Last().content);
         }
 
         [Fact]
@@ -122,6 +138,8 @@ namespace ConcreteCloud.Es.Tests
             Assert.Empty(Stats(after, DateTime.Now.AddDays(1).ToString("yyyy-MM-dd HH:mm:ss")));
             Assert.Empty(Stats("2000-01-01 00:00:00", before));
             Assert.Empty(Stats(before.Replace('-', '/'), after));
+            InDanish(() => access.AddAccess(new UserAccessDto { menu_name = "plan", user_id = "u1", tenant_id = "t1" }));
+            Assert.Equal(new[] { "plan:4", "mix:2" }, Stats(before, after).Select(t => t.key + ":" + t.total));
         }
 
         [Fact]
@@ -131,10 +149,11 @@ namespace ConcreteCloud.Es.Tests
             Thread.Sleep(1100);
             var later = new EsLog(node.url);
             later.AddDevops(new UserDevopsDto { menu_name = "new", user_id = "u1" });
-            later.AddDevops(new UserDevopsDto { menu_name = "other", user_id = "u2" });
+            InDanish(() => later.AddDevops(new UserDevopsDto { menu_name = "other", user_id = "u2" }));
 
             Assert.Equal(new[] { "new", "old" }, log.GetDevopsByIndex(new AccessDevopsDto { user_id = "u1", size = 10 }).Select(d => d.menu_name));
             Assert.Equal("new", Assert.Single(log.GetDevopsByIndex(new AccessDevopsDto { user_id = "u1", size = 1 })).menu_name);
+            Assert.Equal("other", Assert.Single(log.GetDevopsByIndex(new AccessDevopsDto { user_id = "u2", size = 10 })).menu_name);
         }
     }
 }
