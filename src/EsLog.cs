@@ -380,8 +380,7 @@ namespace ConcreteCloud.Es.Log
 
         private JToken ReadJSON(string jsonStr)
         {
-            JObject root = JObject.Parse(jsonStr);
-            return root;
+            return JObject.Parse(jsonStr);
         }
 
         /// <summary>
@@ -494,8 +493,7 @@ namespace ConcreteCloud.Es.Log
         /// <returns></returns>
         public List<TotalDto> GetAccessByIndex(AccessSearchDto input)
         {
-            string index_name = "";
-            index_name = access_key;
+            string index_name = access_key;
             // The access index name carries no date, so all access records share one index.
             client.SetNestClentIndexName(index_name);
 
@@ -545,8 +543,7 @@ namespace ConcreteCloud.Es.Log
         /// <returns></returns>
         public List<UserDevops> GetDevopsByIndex(AccessDevopsDto input)
         {
-            string index_name = "";
-            index_name = devops_key;
+            string index_name = devops_key;
             client.SetNestClentIndexName(index_name);
 
             ISearchResponse<UserDevops> searchResponse = client.NestClent.Search<UserDevops>(CreateDevopsRequest(input));
@@ -580,8 +577,7 @@ namespace ConcreteCloud.Es.Log
         /// <returns></returns>
         private string AddAccessLog(UserAccessDto access_input)
         {
-            string index_name = "";
-            index_name = GetAccessName();
+            string index_name = GetAccessName();
             if (client.NestClent.Indices.Exists(index_name).Exists == false)
             {
                 AccessMap(index_name);
@@ -597,8 +593,7 @@ namespace ConcreteCloud.Es.Log
         /// <returns></returns>
         private string AddDevopsLog(UserDevopsDto access_input)
         {
-            string index_name = "";
-            index_name = GetDevopsName();
+            string index_name = GetDevopsName();
             if (client.NestClent.Indices.Exists(index_name).Exists == false)
             {
                 DevopsMap(index_name);
