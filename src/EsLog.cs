@@ -503,7 +503,7 @@ namespace ConcreteCloud.Es.Log
            // terms aggregation, so this loop sees only its buckets.
            foreach(var ag in searchResponse.Aggregations.Values)
             {
-                foreach (KeyedBucket<object> document in ((BucketAggregate)(object)ag).Items)
+                foreach (KeyedBucket<object> document in ((BucketAggregate)ag).Items)
                 {
                     TotalDto obj = new TotalDto();
                     obj.total = document.DocCount;
